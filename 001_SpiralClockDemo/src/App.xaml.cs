@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SpiralClockDemo
+{
+    public partial class App : Application
+    {
+    }
+}
