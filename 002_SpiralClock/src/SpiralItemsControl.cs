@@ -43,6 +43,10 @@ namespace SpiralClock
             _timer.Interval = 20000;
             _timer.Elapsed += TimerElapsed;
             _timer.Start();
+            // Stopped while the control is out of the tree, so the timer neither keeps it alive
+            // nor calls its dispatcher after its window closes.
+            Loaded += (sender, e) => _timer.Start();
+            Unloaded += (sender, e) => _timer.Stop();
         }
 
         public Style HourLabelStyle
@@ -187,6 +191,9 @@ namespace SpiralClock
         #region initialize
         private void Initialize()
         {
+            // A new template brings a new canvas, so the labels of the old one are dropped.
+            _hourLabels.Clear();
+            _hourPositions.Clear();
             // Z-index 10 keeps the marker above siblings with a lower index.
             _now.SetValue(Panel.ZIndexProperty, 10);
             _now.Height = _now.Width = 15;

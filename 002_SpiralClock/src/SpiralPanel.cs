@@ -96,7 +96,7 @@ namespace SpiralClock
 
                     // Flip to y-up, then undo the centring and the scale to reach model space.
                     _clickPoint.Y = ActualHeight - _clickPoint.Y;
-                    _clickPoint = GetInversePointTransform(DesiredSize).Transform(_clickPoint);
+                    _clickPoint = GetInversePointTransform(new Size(ActualWidth, ActualHeight)).Transform(_clickPoint);
 
                     _nowPoint.X = (-x0) + _nowPoint.X;
                     _nowPoint.Y = (-y0) + _nowPoint.Y;
@@ -133,7 +133,7 @@ namespace SpiralClock
                 _clickPoint = e.GetPosition(this);
 
                 _clickPoint.Y = ActualHeight - _clickPoint.Y;
-                _clickPoint = GetInversePointTransform(DesiredSize).Transform(_clickPoint);
+                _clickPoint = GetInversePointTransform(new Size(ActualWidth, ActualHeight)).Transform(_clickPoint);
                 _nowPoint.X = (-x0) +_nowPoint.X;
                 _nowPoint.Y = (-y0) +_nowPoint.Y;
 
@@ -186,6 +186,19 @@ namespace SpiralClock
                 Cursor = System.Windows.Input.Cursors.Arrow;
             }
             base.OnMouseLeftButtonUp(e);
+        }
+        protected override void OnLostMouseCapture(MouseEventArgs e)
+        {
+            // Capture lost with the button held (another window took it) ends the drag, because
+            // the button-up will not come here.
+            if (null != _capturedElement)
+            {
+                _capturedElement = null;
+                _currentAngle = 0;
+                _stabilityFactor = 0;
+                Cursor = System.Windows.Input.Cursors.Arrow;
+            }
+            base.OnLostMouseCapture(e);
         }
         protected override Size ArrangeOverride(Size finalSize)
         {
