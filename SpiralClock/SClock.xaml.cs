@@ -66,11 +66,11 @@ namespace SpiralClock
             el.Fill = new SolidColorBrush(Color.FromArgb(100, 0, 0, 0));
             el.Stroke = Brushes.Black;
 
-            el.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
-            el.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+            el.VerticalAlignment = VerticalAlignment.Bottom;
+            el.HorizontalAlignment = HorizontalAlignment.Left;
 
             var zero = CalculatePosition(-(Math.PI + Math.PI / 2 + Math.PI / 4));
-            var zerotr = TransformPoint(zero);
+            TransformPoint(zero);
             canvas.Children.Add(el);
         }
         /// <summary>
@@ -85,7 +85,6 @@ namespace SpiralClock
             double heightFactor = height / 100;
             double min = Math.Min(widthFactor, heightFactor);
 
-            double minSize = Math.Min(height, width);
             double scale = 1;
             if (min == widthFactor)
                 scale = width / 90.9;
@@ -115,7 +114,6 @@ namespace SpiralClock
             double heightFactor = height / 100;
             double min = Math.Min(widthFactor, heightFactor);
 
-            double minSize = Math.Min(height, width);
             double scale = 1;
             if (min == widthFactor)
                 scale = width / 90.9;
@@ -137,8 +135,7 @@ namespace SpiralClock
 
         private double CalculateAngle(DateTime time)
         {
-            var span = time.TimeOfDay;
-            return CalculateAngle(span);
+            return CalculateAngle(time.TimeOfDay);
         }
         /// <summary>
         /// The angle starts at -π/2 at midnight and falls by π/6 per hour, which gives two turns a
@@ -146,8 +143,7 @@ namespace SpiralClock
         /// </summary>
         private double CalculateAngle(TimeSpan time)
         {
-            var span = time;
-            double seconds = -span.TotalSeconds * (Math.PI / 6) / 3600;
+            double seconds = -time.TotalSeconds * (Math.PI / 6) / 3600;
             return (((Math.PI * 3) / 2) - 2 * Math.PI + (seconds));
         }
         /// <summary>

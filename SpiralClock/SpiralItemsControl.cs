@@ -1,7 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-
 namespace SpiralClock
 {
     using System;
@@ -70,7 +66,7 @@ namespace SpiralClock
             // property do not reach them.
             Initialize();
         }
-        protected override System.Windows.Size ArrangeOverride(System.Windows.Size arrangeBounds)
+        protected override Size ArrangeOverride(Size arrangeBounds)
         {
             base.ArrangeOverride(arrangeBounds);
             ArrangeNow(arrangeBounds);
@@ -90,7 +86,7 @@ namespace SpiralClock
             }
             return arrangeBounds;
         }
-        protected override System.Windows.Size MeasureOverride(System.Windows.Size constraint)
+        protected override Size MeasureOverride(Size constraint)
         {
             // Measured here so that DesiredSize holds a value when ArrangeOverride and ArrangeNow
             // centre these elements.
@@ -109,7 +105,7 @@ namespace SpiralClock
         /// The timer calls this outside a layout pass, so only the marker moves and nothing else is
         /// laid out again.
         /// </summary>
-        private void ArrangeNow(System.Windows.Size arrangeBounds)
+        private void ArrangeNow(Size arrangeBounds)
         {
             double currantAngle = CalculateAngle(DateTime.Now);
             Point nowPosition = CalculatePosition(currantAngle);
@@ -123,8 +119,7 @@ namespace SpiralClock
         #region calculations
         private double CalculateAngle(DateTime time)
         {
-            var span = time.TimeOfDay;
-            return CalculateAngle(span);
+            return CalculateAngle(time.TimeOfDay);
         }
         /// <summary>
         /// Midnight starts at -π/2 and the angle falls by π/6 per hour: 6:00 gives -3π/2, 12:00
@@ -132,8 +127,7 @@ namespace SpiralClock
         /// </summary>
         private double CalculateAngle(TimeSpan time)
         {
-            var span = time;
-            double seconds = -span.TotalSeconds * (Math.PI / 6) / 3600;
+            double seconds = -time.TotalSeconds * (Math.PI / 6) / 3600;
             return (((Math.PI * 3) / 2) - 2 * Math.PI + (seconds));
         }
         /// <summary>
@@ -227,8 +221,7 @@ namespace SpiralClock
         {
             // ArrangeNow touches UI elements, so it runs on the dispatcher. Invoke blocks the
             // timer thread until it finishes.
-            Action update = () => ArrangeNow(new Size(ActualWidth, ActualHeight));
-            this.Dispatcher.Invoke(update);
+            this.Dispatcher.Invoke(() => ArrangeNow(new Size(ActualWidth, ActualHeight)));
         }
         #endregion
     }

@@ -37,7 +37,7 @@ namespace SpiralClock
         {
             // A non-null background makes the empty areas hit-testable, so the panel gets mouse
             // events between its children.
-            this.Background = System.Windows.Media.Brushes.Transparent;
+            this.Background = Brushes.Transparent;
         }
         double _currentAngle;
         double _stabilityFactor;
@@ -88,10 +88,10 @@ namespace SpiralClock
                 if (null != v && v.IsDescendantOf(child))
                 {
                     _capturedElement = child;
-                    Cursor = System.Windows.Input.Cursors.ScrollAll;
+                    Cursor = Cursors.ScrollAll;
                     _currentDateTime = (DateTime)_capturedElement.GetValue(DayTimeProperty);
                     _nowPoint = CalculatePosition(CalculateAngle(_currentDateTime));
-                    _clickPoint = e.GetPosition(this); ;
+                    _clickPoint = e.GetPosition(this);
 
 
                     // Flip to y-up, then undo the centring and the scale to reach model space.
@@ -183,7 +183,7 @@ namespace SpiralClock
                 _stabilityFactor = 0;
                 ReleaseMouseCapture();
 
-                Cursor = System.Windows.Input.Cursors.Arrow;
+                Cursor = Cursors.Arrow;
             }
             base.OnMouseLeftButtonUp(e);
         }
@@ -196,7 +196,7 @@ namespace SpiralClock
                 _capturedElement = null;
                 _currentAngle = 0;
                 _stabilityFactor = 0;
-                Cursor = System.Windows.Input.Cursors.Arrow;
+                Cursor = Cursors.Arrow;
             }
             base.OnLostMouseCapture(e);
         }
@@ -286,13 +286,11 @@ namespace SpiralClock
 
         private double CalculateAngle(DateTime time)
         {
-            var span = time.TimeOfDay;
-            return CalculateAngle(span);
+            return CalculateAngle(time.TimeOfDay);
         }
         private double CalculateAngle(TimeSpan time)
         {
-            var span = time;
-            double seconds = -span.TotalSeconds * (Math.PI / 6) / 3600;
+            double seconds = -time.TotalSeconds * (Math.PI / 6) / 3600;
             return (((Math.PI * 3) / 2) - 2 * Math.PI + (seconds));
         }
         double CalculateRtAngle(DateTime time)
@@ -301,8 +299,7 @@ namespace SpiralClock
         }
         static double CalculateRtAngle(TimeSpan time)
         {
-            var span = time;
-            double seconds = span.TotalSeconds * (Math.PI / 6) / 3600;
+            double seconds = time.TotalSeconds * (Math.PI / 6) / 3600;
             return ((Math.PI / 2) + seconds);
         }
         static Point CalculatePosition(double θ)
