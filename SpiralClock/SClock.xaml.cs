@@ -50,11 +50,11 @@ namespace SpiralClock
             foreach (TextBlock t in hourLabels)
             {
                 Point p = hourPositions[j];
-                Point pi = trans.Transform(p);
+                Point labelPoint = trans.Transform(p);
                 // Font and marker sizes follow the scale, at 5 model units each.
                 t.FontSize = scale * 5;
-                t.SetValue(Canvas.LeftProperty, pi.X - t.ActualWidth / 2);
-                t.SetValue(Canvas.BottomProperty, pi.Y - t.ActualHeight / 2);
+                t.SetValue(Canvas.LeftProperty, labelPoint.X - t.ActualWidth / 2);
+                t.SetValue(Canvas.BottomProperty, labelPoint.Y - t.ActualHeight / 2);
                 j++;
             }
         }
@@ -143,8 +143,8 @@ namespace SpiralClock
         /// </summary>
         private double CalculateAngle(TimeSpan time)
         {
-            double seconds = -time.TotalSeconds * (Math.PI / 6) / 3600;
-            return (((Math.PI * 3) / 2) - 2 * Math.PI + (seconds));
+            double elapsedAngle = -time.TotalSeconds * (Math.PI / 6) / 3600;
+            return (((Math.PI * 3) / 2) - 2 * Math.PI + (elapsedAngle));
         }
         /// <summary>
         /// r = a + bθ, and with b &lt; 0 and θ &lt; 0 the radius grows with the time.
@@ -161,8 +161,8 @@ namespace SpiralClock
             // 24 labels, 0 to 23. The outer end of the spiral (24:00) gets no label.
             for (int i = 0; i <= 23; i++)
             {
-                var now = new TimeSpan(i, 0, 0);
-                var angle = CalculateAngle(now);
+                var hour = new TimeSpan(i, 0, 0);
+                var angle = CalculateAngle(hour);
                 // scale is still 1 here, so FontSize starts at 10 until the first layout pass sets
                 // it to scale × 5.
                 var result = new TextBlock

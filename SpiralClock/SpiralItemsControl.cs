@@ -78,10 +78,10 @@ namespace SpiralClock
             foreach (TextBlock t in _hourLabels)
             {
                 Point p = this._hourPositions[j];
-                Point pi = trans.Transform(p);
+                Point labelPoint = trans.Transform(p);
                 // Model y points up, so it is flipped against the height, and the rect is centred
                 // on the point using the size from MeasureOverride.
-                t.Arrange(new Rect(pi.X - t.DesiredSize.Width / 2, arrangeBounds.Height - pi.Y - t.DesiredSize.Height / 2, t.DesiredSize.Width, t.DesiredSize.Height));
+                t.Arrange(new Rect(labelPoint.X - t.DesiredSize.Width / 2, arrangeBounds.Height - labelPoint.Y - t.DesiredSize.Height / 2, t.DesiredSize.Width, t.DesiredSize.Height));
                 j++;
             }
             return arrangeBounds;
@@ -107,8 +107,8 @@ namespace SpiralClock
         /// </summary>
         private void ArrangeNow(Size arrangeBounds)
         {
-            double currantAngle = CalculateAngle(DateTime.Now);
-            Point nowPosition = CalculatePosition(currantAngle);
+            double currentAngle = CalculateAngle(DateTime.Now);
+            Point nowPosition = CalculatePosition(currentAngle);
             TransformGroup trans = this.GetPointTransform(arrangeBounds);
             Point transformed = trans.Transform(nowPosition);
             _now.Arrange(new Rect(transformed.X - _now.DesiredSize.Width / 2, arrangeBounds.Height - transformed.Y - _now.DesiredSize.Height / 2, _now.DesiredSize.Width, _now.DesiredSize.Height));
@@ -127,8 +127,8 @@ namespace SpiralClock
         /// </summary>
         private double CalculateAngle(TimeSpan time)
         {
-            double seconds = -time.TotalSeconds * (Math.PI / 6) / 3600;
-            return (((Math.PI * 3) / 2) - 2 * Math.PI + (seconds));
+            double elapsedAngle = -time.TotalSeconds * (Math.PI / 6) / 3600;
+            return (((Math.PI * 3) / 2) - 2 * Math.PI + (elapsedAngle));
         }
         /// <summary>
         /// Archimedean spiral around (x0, y0). b is negative and θ is always negative here, so r
@@ -194,8 +194,8 @@ namespace SpiralClock
             // 25 labels: both 0 and 24 are drawn, at the inner and outer ends of the spiral.
             for (int i = 0; i <= 24; i++)
             {
-                var now = new TimeSpan(i, 0, 0);
-                var angle = CalculateAngle(now);
+                var hour = new TimeSpan(i, 0, 0);
+                var angle = CalculateAngle(hour);
                 var result = new TextBlock
                 {
                     Style = this.HourLabelStyle,

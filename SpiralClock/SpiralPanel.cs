@@ -29,8 +29,8 @@ namespace SpiralClock
         const double y0 = 45.5;
         public static readonly DependencyProperty DayTimeProperty;
         UIElement _capturedElement = null;
-        Vector _click, _now;
-        Point _nowPoint, _clickPoint;
+        Vector _click, _item;
+        Point _itemPoint, _clickPoint;
         double _correctionAngle;
         DateTime _currentDateTime;
         public SpiralPanel()
@@ -90,7 +90,7 @@ namespace SpiralClock
                     _capturedElement = child;
                     Cursor = Cursors.ScrollAll;
                     _currentDateTime = (DateTime)_capturedElement.GetValue(DayTimeProperty);
-                    _nowPoint = CalculatePosition(CalculateAngle(_currentDateTime));
+                    _itemPoint = CalculatePosition(CalculateAngle(_currentDateTime));
                     _clickPoint = e.GetPosition(this);
 
 
@@ -98,21 +98,21 @@ namespace SpiralClock
                     _clickPoint.Y = ActualHeight - _clickPoint.Y;
                     _clickPoint = GetInversePointTransform(new Size(ActualWidth, ActualHeight)).Transform(_clickPoint);
 
-                    _nowPoint.X = (-x0) + _nowPoint.X;
-                    _nowPoint.Y = (-y0) + _nowPoint.Y;
+                    _itemPoint.X = (-x0) + _itemPoint.X;
+                    _itemPoint.Y = (-y0) + _itemPoint.Y;
 
                     _clickPoint.X = (-x0) + _clickPoint.X;
                     _clickPoint.Y = (-y0) + _clickPoint.Y;
 
-                    _now.X = _nowPoint.X;
-                    _now.Y = _nowPoint.Y;
+                    _item.X = _itemPoint.X;
+                    _item.Y = _itemPoint.Y;
 
                     _click.X = _clickPoint.X;
                     _click.Y = _clickPoint.Y;
 
                     // Offset between the click and the item in radians, so the drag starts at a
                     // zero delta instead of the item jumping to the pointer.
-                    _correctionAngle = Vector.AngleBetween(_now, _click) * Math.PI / 180;
+                    _correctionAngle = Vector.AngleBetween(_item, _click) * Math.PI / 180;
 
                     CaptureMouse();
                     break;
@@ -129,25 +129,25 @@ namespace SpiralClock
 
                 // The reference is always the time at press, so each move sets DayTime to the
                 // start time plus the total delta.
-                _nowPoint = CalculatePosition(CalculateAngle(_currentDateTime));
+                _itemPoint = CalculatePosition(CalculateAngle(_currentDateTime));
                 _clickPoint = e.GetPosition(this);
 
                 _clickPoint.Y = ActualHeight - _clickPoint.Y;
                 _clickPoint = GetInversePointTransform(new Size(ActualWidth, ActualHeight)).Transform(_clickPoint);
-                _nowPoint.X = (-x0) +_nowPoint.X;
-                _nowPoint.Y = (-y0) +_nowPoint.Y;
+                _itemPoint.X = (-x0) +_itemPoint.X;
+                _itemPoint.Y = (-y0) +_itemPoint.Y;
 
                 _clickPoint.X = (-x0) + _clickPoint.X;
                 _clickPoint.Y = (-y0) + _clickPoint.Y;
-                _now.X = _nowPoint.X;
-                _now.Y = _nowPoint.Y;
+                _item.X = _itemPoint.X;
+                _item.Y = _itemPoint.Y;
 
                 _click.X = _clickPoint.X;
                 _click.Y = _clickPoint.Y;
                 // AngleBetween gives degrees in (−180, 180], so the delta jumps by about 2π as the
                 // pointer passes the far side. Only the angle around the centre counts, and the
                 // pointer's distance from it is ignored.
-                var deltaAngle = (Vector.AngleBetween(_now, _click) * Math.PI / 180) - _correctionAngle;
+                var deltaAngle = (Vector.AngleBetween(_item, _click) * Math.PI / 180) - _correctionAngle;
 
                 // A sign change with |delta| above π/2 is taken as that jump, not as a crossing of
                 // zero. A turn is added or removed to keep the angle continuous, and % keeps it
@@ -225,7 +225,7 @@ namespace SpiralClock
             childTransform.Children.Add(new TranslateTransform(-3, -child.DesiredSize.Height / 2));
             // Degrees = 270 + 30 × hour, so the child points at the centre: 0:00 gives 270°
             // (upward from below) and 6:00 gives 450°, the same as 90° (downward from above).
-            childTransform.Children.Add(new RotateTransform(180 + 180 * CalculateRtAngle(dt) / Math.PI));
+            childTransform.Children.Add(new RotateTransform(180 + 180 * CalculateRotationAngle(dt) / Math.PI));
             var frameworkChild = child as FrameworkElement;
             if (null != frameworkChild)
                 frameworkChild.RenderTransform = childTransform;
@@ -290,17 +290,17 @@ namespace SpiralClock
         }
         private double CalculateAngle(TimeSpan time)
         {
-            double seconds = -time.TotalSeconds * (Math.PI / 6) / 3600;
-            return (((Math.PI * 3) / 2) - 2 * Math.PI + (seconds));
+            double elapsedAngle = -time.TotalSeconds * (Math.PI / 6) / 3600;
+            return (((Math.PI * 3) / 2) - 2 * Math.PI + (elapsedAngle));
         }
-        double CalculateRtAngle(DateTime time)
+        double CalculateRotationAngle(DateTime time)
         {
-            return CalculateRtAngle(time.TimeOfDay);
+            return CalculateRotationAngle(time.TimeOfDay);
         }
-        static double CalculateRtAngle(TimeSpan time)
+        static double CalculateRotationAngle(TimeSpan time)
         {
-            double seconds = time.TotalSeconds * (Math.PI / 6) / 3600;
-            return ((Math.PI / 2) + seconds);
+            double elapsedAngle = time.TotalSeconds * (Math.PI / 6) / 3600;
+            return ((Math.PI / 2) + elapsedAngle);
         }
         static Point CalculatePosition(double θ)
         {
