@@ -177,13 +177,8 @@ namespace SpiralClock
         {
             if (null != _capturedElement)
             {
-                _capturedElement = null;
-                // Reset so the next drag starts with no unwrapping.
-                _currentAngle = 0;
-                _stabilityFactor = 0;
+                EndDrag();
                 ReleaseMouseCapture();
-
-                Cursor = Cursors.Arrow;
             }
             base.OnMouseLeftButtonUp(e);
         }
@@ -192,13 +187,16 @@ namespace SpiralClock
             // Capture lost with the button held (another window took it) ends the drag, because
             // the button-up will not come here.
             if (null != _capturedElement)
-            {
-                _capturedElement = null;
-                _currentAngle = 0;
-                _stabilityFactor = 0;
-                Cursor = Cursors.Arrow;
-            }
+                EndDrag();
             base.OnLostMouseCapture(e);
+        }
+        private void EndDrag()
+        {
+            _capturedElement = null;
+            // Reset so the next drag starts with no unwrapping.
+            _currentAngle = 0;
+            _stabilityFactor = 0;
+            Cursor = Cursors.Arrow;
         }
         protected override Size ArrangeOverride(Size finalSize)
         {
