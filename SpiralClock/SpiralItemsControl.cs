@@ -38,9 +38,8 @@ namespace SpiralClock
             // TimerElapsed has to hand the work to the UI thread.
             _timer.Interval = 20000;
             _timer.Elapsed += TimerElapsed;
-            _timer.Start();
-            // Stopped while the control is out of the tree, so the timer neither keeps it alive
-            // nor calls its dispatcher after its window closes.
+            // Runs only while the control is in the tree, so the timer neither ticks before the
+            // template gives it a marker, nor keeps the control alive after its window closes.
             Loaded += (sender, e) => _timer.Start();
             Unloaded += (sender, e) => _timer.Stop();
         }
